@@ -531,7 +531,7 @@ namespace BraveTec
             package = new ExcelPackage(newFile);
             if (SheetName == "")
             {
-                worksheet = package.Workbook.Worksheets.Add(FileName.ToLower().Replace(".xlsx", ""));
+                worksheet = package.Workbook.Worksheets.Add(Filename.ToLower().Replace(".xlsx", ""));
             }
             else
             {
