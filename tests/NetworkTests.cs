@@ -1,0 +1,115 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace BraveTec
+{
+    public class NetworkTests
+    {
+        [Fact]
+        public void SendMailDeliversToEveryRecipientWithTheAttachment()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            ProcessStartInfo info = new ProcessStartInfo("/usr/bin/aiosmtpd", "-n -l 127.0.0.1:" + port);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["PYTHONUNBUFFERED"] = "1";
+            StringBuilder received = new StringBuilder();
+            using (Process smtpd = Process.Start(info))
+            {
+                smtpd.OutputDataReceived += (s, e) => { lock (received) received.AppendLine(e.Data); };
+                smtpd.BeginOutputReadLine();
+                try
+                {
+                    for (int i = 0; i < 100 && !Accepts(port); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    string attachment = Path.Combine(Path.GetTempPath(), "invoice.txt");
+                    File.WriteAllText(attachment, "amount due");
+                    string para = "127.0.0.1$sender@example.com$" + port + "$$$N";
+                    IBraveTec mail = new BraveTec();
+                    mail.SendMail(para, "", "Nobody", "none", attachment);
+                    mail.SendMail(para, "a@example.com;b@example.com", "Invoice", "Please find it attached.", attachment);
+
+                    for (int i = 0; i < 100 && !Text(received).Contains("invoice.txt"); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    string message = Text(received);
+                    Assert.Contains("a@example.com", message);
+                    Assert.Contains("b@example.com", message);
+                    Assert.Contains("Subject: Invoice", message);
+                    Assert.Contains("Please find it attached.", message);
+                    Assert.Contains("invoice.txt", message);
+                    Assert.DoesNotContain("Nobody", message);
+                }
+                finally
+                {
+                    smtpd.Kill();
+                }
+            }
+        }
+
+        private static bool Accepts(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        private static string Text(StringBuilder received)
+        {
+            lock (received)
+            {
+                return received.ToString();
+            }
+        }
+
+        private static volatile string seen;
+
+        private class EchoServer : AsyncServer
+        {
+            public override void Onhttpe(httpevent e)
+            {
+                seen = e.Data;
+            }
+        }
+
+        [Fact]
+        public void AsyncServerEchoesTheUrlAndRaisesIt()
+        {
+            new Thread(() => new EchoServer()) { IsBackground = true }.Start();
+            string body = null;
+            for (int i = 0; i < 50 && body == null; i++)
+            {
+                try
+                {
+                    body = new WebClient().DownloadString("http://localhost:8081/orders?id=7");
+                }
+                catch (WebException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            Assert.Equal("<HTML><BODY>/orders?id=7</BODY></HTML>", body);
+            Assert.Equal("/orders?id=7", seen);
+        }
+    }
+}
