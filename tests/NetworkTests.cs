@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -22,40 +21,28 @@ namespace BraveTec
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             info.EnvironmentVariables["PYTHONUNBUFFERED"] = "1";
-            StringBuilder received = new StringBuilder();
             using (Process smtpd = Process.Start(info))
             {
-                smtpd.OutputDataReceived += (s, e) => { lock (received) received.AppendLine(e.Data); };
-                smtpd.BeginOutputReadLine();
-                try
+                for (int i = 0; i < 100 && !Accepts(port); i++)
                 {
-                    for (int i = 0; i < 100 && !Accepts(port); i++)
-                    {
-                        Thread.Sleep(100);
-                    }
-                    string attachment = Path.Combine(Path.GetTempPath(), "invoice.txt");
-                    File.WriteAllText(attachment, "amount due");
-                    string para = "127.0.0.1$sender@example.com$" + port + "$$$N";
-                    IBraveTec mail = new BraveTec();
-                    mail.SendMail(para, "", "Nobody", "none", attachment);
-                    mail.SendMail(para, "a@example.com;b@example.com", "Invoice", "Please find it attached.", attachment);
+                    Thread.Sleep(100);
+                }
+                string attachment = Path.Combine(Path.GetTempPath(), "invoice.txt");
+                File.WriteAllText(attachment, "amount due");
+                string para = "127.0.0.1$sender@example.com$" + port + "$$$N";
+                IBraveTec mail = new BraveTec();
+                mail.SendMail(para, "", "Nobody", "none", attachment);
+                mail.SendMail(para, "a@example.com;b@example.com", "Invoice", "Please find it attached.", attachment);
 
-                    for (int i = 0; i < 100 && !Text(received).Contains("invoice.txt"); i++)
-                    {
-                        Thread.Sleep(100);
-                    }
-                    string message = Text(received);
-                    Assert.Contains("a@example.com", message);
-                    Assert.Contains("b@example.com", message);
-                    Assert.Contains("Subject: Invoice", message);
-                    Assert.Contains("Please find it attached.", message);
-                    Assert.Contains("invoice.txt", message);
-                    Assert.DoesNotContain("Nobody", message);
-                }
-                finally
-                {
-                    smtpd.Kill();
-                }
+                // aiosmtpd prints a message before it accepts it, so all is in the pipe once SendMail returns.
+                smtpd.Kill();
+                string message = smtpd.StandardOutput.ReadToEnd();
+                Assert.Contains("a@example.com", message);
+                Assert.Contains("b@example.com", message);
+                Assert.Contains("Subject: Invoice", message);
+                Assert.Contains("Please find it attached.", message);
+                Assert.Contains("invoice.txt", message);
+                Assert.DoesNotContain("Nobody", message);
             }
         }
 
@@ -71,14 +58,6 @@ namespace BraveTec
             catch (SocketException)
             {
                 return false;
-            }
-        }
-
-        private static string Text(StringBuilder received)
-        {
-            lock (received)
-            {
-                return received.ToString();
             }
         }
 
