@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BraveTec
@@ -61,34 +62,16 @@ namespace BraveTec
             }
         }
 
-        private static volatile string seen;
-
-        private class EchoServer : AsyncServer
-        {
-            public override void Onhttpe(httpevent e)
-            {
-                seen = e.Data;
-            }
-        }
-
         [Fact]
         public void AsyncServerEchoesTheUrlAndRaisesIt()
         {
-            new Thread(() => new EchoServer()) { IsBackground = true }.Start();
-            string body = null;
-            for (int i = 0; i < 50 && body == null; i++)
-            {
-                try
-                {
-                    body = new WebClient().DownloadString("http://localhost:8081/orders?id=7");
-                }
-                catch (WebException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            Assert.Equal("<HTML><BODY>/orders?id=7</BODY></HTML>", body);
-            Assert.Equal("/orders?id=7", seen);
+            Task<AsyncServer> start = Task.Run(() => new AsyncServer());
+            Assert.True(start.Wait(10000), "the constructor returns");
+            string seen = null;
+            start.Result.httpe += (sender, e) => seen = e.Data;
+            string body = new WebClient().DownloadString("http://localhost:8081/orders?id=7&sort=name");
+            Assert.Equal("<HTML><BODY>/orders?id=7&amp;sort=name</BODY></HTML>", body);
+            Assert.Equal("/orders?id=7&sort=name", seen);
         }
     }
 }

@@ -48,6 +48,23 @@ namespace BraveTec
                 Assert.Equal(5.0, ws.Cells[6, 2].Value);
                 Assert.Equal(14.75, ws.Cells[6, 3].Value);
             }
+
+            // Without column headers the company line spans one column and the rows still follow.
+            IBraveTec plain = new BraveTec();
+            plain.OpenAfterFileCreate = 0;
+            plain.XlFile("Plain.xlsx");
+            plain.CompanyText("BraveTec Ltd");
+            plain.WriteRow("Pens$L~3$N");
+            plain.Total("2");
+            plain.Finish();
+
+            using (ExcelPackage p = Open("Plain.xlsx"))
+            {
+                ExcelWorksheet ws = p.Workbook.Worksheets.Single();
+                Assert.Equal("BraveTec Ltd", ws.Cells[1, 1].Value);
+                Assert.Equal("Pens", ws.Cells[2, 1].Value);
+                Assert.Equal("sum(B2:B2)", ws.Cells[3, 2].Formula);
+            }
         }
 
         [Fact]
@@ -55,7 +72,7 @@ namespace BraveTec
         {
             IBraveTec xl = new BraveTec();
             xl.OpenAfterFileCreate = 0;
-            xl.FileName = "Cells.xlsx";
+            xl.FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\Cells.xlsx";
             xl.InitComponent();
             xl.WriteCell(1, 1, "12.345", "N");
             xl.WriteCell(1, 2, "2.5", "R");

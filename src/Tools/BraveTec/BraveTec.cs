@@ -240,7 +240,7 @@ namespace BraveTec
 
                     if (SheetName == "")
                     {
-                        worksheet = package.Workbook.Worksheets.Add(FileName.ToLower().Replace(".xlsx", ""));
+                        worksheet = package.Workbook.Worksheets.Add(System.IO.Path.GetFileName(FileName).ToLower().Replace(".xlsx", ""));
                     }
                     else
                     {
@@ -574,7 +574,7 @@ namespace BraveTec
         {
             try
             {
-                noc = ColHeader.First().Split('$').Length;
+                noc = ColHeader == null ? 1 : ColHeader.First().Split('$').Length;
                 int r = 1;
                 int c = 1;
                 int st = 0;
@@ -862,15 +862,18 @@ namespace BraveTec
             listener.Prefixes.Add("http://localhost:8081/");
             listener.Prefixes.Add("http://127.0.0.1:8081/");
             listener.Start();
-            while (true)
+            new Thread(() =>
             {
-                try
+                while (true)
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(o => HandleRequest(context));
+                    try
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        ThreadPool.QueueUserWorkItem(o => HandleRequest(context));
+                    }
+                    catch (Exception) { }
                 }
-                catch (Exception) { }
-            }
+            }).Start();
         }
         private void HandleRequest(Object state)
         {
@@ -880,7 +883,7 @@ namespace BraveTec
                 context.Response.StatusCode = 200;
                 context.Response.SendChunked = true;
                 string rstr = context.Request.RawUrl;
-                byte[] buf = System.Text.Encoding.UTF8.GetBytes("<HTML><BODY>" + rstr + "</BODY></HTML>");
+                byte[] buf = System.Text.Encoding.UTF8.GetBytes("<HTML><BODY>" + WebUtility.HtmlEncode(rstr) + "</BODY></HTML>");
                 context.Response.ContentLength64 = buf.Length;
                 System.IO.Stream st = context.Response.OutputStream;
                 st.Write(buf, 0, buf.Length);
