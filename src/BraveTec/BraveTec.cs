@@ -811,11 +811,10 @@ namespace BraveTec
 
         public static X509Certificate2 GetCertificate()
         {
-            X509Certificate2 Cert = null;
             X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
-            X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates;
-            X509Certificate2Collection fcollection = (X509Certificate2Collection)collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+            X509Certificate2Collection collection = store.Certificates;
+            X509Certificate2Collection fcollection = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
             X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(fcollection, "Certificate Select", "Select a certificate from the following list to get information on that certificate", X509SelectionFlag.SingleSelection);
             store.Close();
             if (scollection.Count == 1)
@@ -824,7 +823,7 @@ namespace BraveTec
             }
             else
             {
-                return Cert;
+                return null;
             }
         }
 
