@@ -141,12 +141,12 @@ namespace BraveTec
                     if (ToEmails != string.Empty)
                     {
                         message = new System.Net.Mail.MailMessage();
-                        char semicolon = ',';
+                        char separator = ',';
                         if (ToEmails.Contains<char>(';'))
                         {
-                            semicolon = ';';
+                            separator = ';';
                         }
-                        message.To.Add(ToEmails.Replace(semicolon, ','));
+                        message.To.Add(ToEmails.Replace(separator, ','));
                         smtp = new System.Net.Mail.SmtpClient(_host, _port);
                         System.Net.Mail.Attachment att = null;
                         message.IsBodyHtml = false;
@@ -674,9 +674,9 @@ namespace BraveTec
                     {
                         c = 1;
 
-                        foreach (string brows in rbody.Split('~'))
+                        foreach (string bcell in rbody.Split('~'))
                         {
-                            str = brows.Split('$');
+                            str = bcell.Split('$');
                             try
                             {
                                 if (str != null && str.Length > 0)
